@@ -1,0 +1,154 @@
+using System;
+using System.Net;
+using System.IO;
+using System.ComponentModel;
+using System.Net.NetworkInformation;
+
+namespace AppUpdateLib
+{
+    /// <summary>
+    /// This Class handles searching for and downloading updates in your Application if a new Version is online.
+    /// </summary>
+    public class Updater
+    {
+        private String latestVersion;
+        public String LatestVersion
+        {
+            get { return latestVersion; }
+            set { latestVersion = value; }
+        }
+
+        private String appVersion;
+        public String CurrentVersion
+        {
+            get { return appVersion; }
+            set { appVersion = value; }
+        }
+
+        private String fileToUpdate;
+        public String UpdateFile
+        {
+            get { return fileToUpdate; }
+            set { fileToUpdate = value; }
+        }
+
+        private Uri updateFile;
+        public Uri UpdateURL
+        {
+            get { return updateFile; }
+            set { updateFile = value; }
+        }
+
+        private int downloadProgress;
+
+        public int DownloadProgressPercentage
+        {
+            get { return downloadProgress; }
+            private set { downloadProgress = value; }
+        }
+
+        private bool updateDownloaded;
+
+        public bool DownloadCompleted
+        {
+            get { return updateDownloaded; }
+            private set { updateDownloaded = value; }
+        }
+        //The Web Client we use to download Updates.
+        private WebClient wc = new WebClient();
+
+        /// <summary>
+        /// Create a new instance of the Updater Class with all required Attributes
+        /// </summary>
+        /// <param name="latestVersionTxt">The URI of the Text File that holds the Version number for the newest Version of the Application</param>
+        /// <param name="appVersion">The Version Number of the running Application</param>
+        /// <param name="fileToUpdate">The file that is being Updated in the current Location, a AppName.exe for example</param>
+        /// <param name="update">The URI of the newest version of the application</param>
+        public Updater(Uri latestVersionTxt, String appVersion, String fileToUpdate, Uri update)
+        {
+            this.LatestVersion = wc.DownloadString(latestVersionTxt);
+            this.CurrentVersion = appVersion;
+            this.UpdateFile = fileToUpdate;
+            this.UpdateURL = update;
+            this.DownloadProgressPercentage = 0;
+        }
+
+        /// <summary>
+        /// Check if there is a update available, returns false if not.
+        /// </summary>
+        /// <returns>Bool</returns>
+        public Boolean UpdateAvailable()
+        {
+            if (this.LatestVersion.ToString() != this.CurrentVersion) return true;
+            else return false;
+        }
+
+        /// <summary>
+        /// Downloads the ExecutableFile and renames it to a specified File Name.
+        /// </summary>
+        /// <param name="oldVersionDestination">The Destination and File name of the old Version of your Application</param>
+        public void DownloadUpdate(String oldVersionDestination)
+        {
+            if (this.hasInternetConnection())
+            {
+                this.DownloadCompleted = false;
+                File.Move(this.UpdateFile, oldVersionDestination);
+                wc.DownloadFileAsync(this.UpdateURL, this.UpdateFile);
+                wc.DownloadProgressChanged += UpdateProgressChanged;
+                wc.DownloadFileCompleted += UpdateCompleted;
+            }
+            else
+            {
+                throw new System.Net.WebException("You need an active Internet Connection to download Updates.", System.Net.WebExceptionStatus.ConnectFailure);
+            }
+
+
+        }
+
+        // Mark the Download as completed and reset the Download Completion Percentage once the Download has completed.
+        void UpdateCompleted(object sender, AsyncCompletedEventArgs e)
+        {
+            this.DownloadCompleted = true;
+            this.DownloadProgressPercentage = 0;
+        }
+
+        //Update the Download Completion Percentage as the file is downloaded.
+        void UpdateProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        {
+            this.DownloadProgressPercentage = e.ProgressPercentage;
+        }
+
+        public Boolean hasInternetConnection()
+        {
+            Ping ping = new Ping();
+            PingReply testConnection;
+            try
+            {
+
+                testConnection = ping.Send("google.co.uk", 3000);
+                if (testConnection.Status == IPStatus.Success)
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public void DeleteOldVersion(String oldVersionLocation)
+        {
+            if (File.Exists(oldVersionLocation))
+            {
+                File.Delete(oldVersionLocation);
+            }
+            else throw new FileNotFoundException("The File you specified could not be found.", oldVersionLocation);
+        }
+
+    }
+}
