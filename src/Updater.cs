@@ -54,6 +54,16 @@ namespace AppUpdateLib
             get { return updateDownloaded; }
             private set { updateDownloaded = value; }
         }
+
+        private String pingHost = "google.co.uk";
+        /// <summary>
+        /// The host that hasInternetConnection() pings.
+        /// </summary>
+        public String PingHost
+        {
+            get { return pingHost; }
+            set { pingHost = value; }
+        }
         //The Web Client we use to download Updates.
         private WebClient wc = new WebClient();
 
@@ -125,7 +135,7 @@ namespace AppUpdateLib
             try
             {
 
-                testConnection = ping.Send("google.co.uk", 3000);
+                testConnection = ping.Send(this.PingHost, 3000);
                 if (testConnection.Status == IPStatus.Success)
                 {
                     return true;
