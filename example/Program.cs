@@ -22,10 +22,14 @@ namespace Example
                     return 0;
                 }
                 updater.DownloadUpdate(args[2] + ".old");
-                while (!updater.DownloadCompleted)
+                while (!updater.DownloadCompleted && updater.DownloadError == null)
                 {
                     Console.WriteLine("Downloading: " + updater.DownloadProgressPercentage + "%");
                     Thread.Sleep(100);
+                }
+                if (updater.DownloadError != null)
+                {
+                    throw updater.DownloadError;
                 }
                 updater.DeleteOldVersion(args[2] + ".old");
                 Console.WriteLine(args[2] + " is updated to the latest version.");

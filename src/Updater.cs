@@ -55,6 +55,19 @@ namespace AppUpdateLib
             private set { updateDownloaded = value; }
         }
 
+        private Exception downloadError;
+        /// <summary>
+        /// The error that stopped the last download, or null.
+        /// </summary>
+        public Exception DownloadError
+        {
+            get { return downloadError; }
+            private set { downloadError = value; }
+        }
+
+        //Where DownloadUpdate moved the old Version, to restore it if the Download fails.
+        private String oldVersion;
+
         private String pingHost = "google.co.uk";
         /// <summary>
         /// The host that hasInternetConnection() pings.
@@ -81,6 +94,8 @@ namespace AppUpdateLib
             this.UpdateFile = fileToUpdate;
             this.UpdateURL = update;
             this.DownloadProgressPercentage = 0;
+            wc.DownloadProgressChanged += UpdateProgressChanged;
+            wc.DownloadFileCompleted += UpdateCompleted;
         }
 
         /// <summary>
@@ -89,7 +104,7 @@ namespace AppUpdateLib
         /// <returns>Bool</returns>
         public Boolean UpdateAvailable()
         {
-            if (this.LatestVersion.ToString() != this.CurrentVersion) return true;
+            if (this.LatestVersion.Trim() != this.CurrentVersion) return true;
             else return false;
         }
 
@@ -102,10 +117,10 @@ namespace AppUpdateLib
             if (this.hasInternetConnection())
             {
                 this.DownloadCompleted = false;
+                this.DownloadError = null;
+                this.oldVersion = oldVersionDestination;
                 File.Move(this.UpdateFile, oldVersionDestination);
                 wc.DownloadFileAsync(this.UpdateURL, this.UpdateFile);
-                wc.DownloadProgressChanged += UpdateProgressChanged;
-                wc.DownloadFileCompleted += UpdateCompleted;
             }
             else
             {
@@ -115,10 +130,15 @@ namespace AppUpdateLib
 
         }
 
-        // Mark the Download as completed and reset the Download Completion Percentage once the Download has completed.
+        // Once the Download has ended, mark it as completed, or on an error restore the old Version and keep the error, and reset the Download Completion Percentage.
         void UpdateCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            this.DownloadCompleted = true;
+            if (e.Error != null)
+            {
+                File.Move(this.oldVersion, this.UpdateFile, true);
+            }
+            this.DownloadError = e.Error;
+            this.DownloadCompleted = e.Error == null;
             this.DownloadProgressPercentage = 0;
         }
 
@@ -130,7 +150,7 @@ namespace AppUpdateLib
 
         public Boolean hasInternetConnection()
         {
-            Ping ping = new Ping();
+            using Ping ping = new Ping();
             PingReply testConnection;
             try
             {

@@ -47,6 +47,17 @@ namespace AppUpdateLib.Tests
         }
 
         [Fact]
+        public void FailedDownloadRestoresFile()
+        {
+            Updater updater = this.Create("1.0");
+            updater.UpdateURL = new Uri(Path.Combine(this.dir, "missing.exe"));
+            updater.DownloadUpdate(Path.Combine(this.dir, "app.old"));
+            Assert.True(SpinWait.SpinUntil(() => updater.DownloadError != null, 10000));
+            Assert.False(updater.DownloadCompleted);
+            Assert.Equal("old", File.ReadAllText(updater.UpdateFile));
+        }
+
+        [Fact]
         public void NoConnectionStopsDownload()
         {
             Updater updater = this.Create("1.0");
