@@ -32,11 +32,11 @@ namespace AppUpdateLib
             set { fileToUpdate = value; }
         }
 
-        private Uri updateFile;
+        private Uri updateURL;
         public Uri UpdateURL
         {
-            get { return updateFile; }
-            set { updateFile = value; }
+            get { return updateURL; }
+            set { updateURL = value; }
         }
 
         private int downloadProgress;
